@@ -85,6 +85,7 @@ namespace SerialCommunication
                 }
 
             }
+            init = true;
 
             string clpath = "";
             try

@@ -67,6 +67,18 @@ namespace RaptorSerialCommunication.Tests
         }
 
         [Fact]
+        public void SecondInitReturnsTheCachedList()
+        {
+            Stand.Attach();
+            SerialCom sercom = new SerialCom();
+            List<string> first = sercom.Init();
+            Euresys.clcom0com.NM.Cameras.Add(new Camera());
+            Assert.Equal(first, sercom.Init());
+            Assert.Equal(1u, sercom.numPorts);
+            Assert.Throws<ArgumentOutOfRangeException>(() => sercom.Connect(1, 115200));
+        }
+
+        [Fact]
         public void ConnectSendsToTheCameraAndReadsItsAnswer()
         {
             Stand.Attach();
