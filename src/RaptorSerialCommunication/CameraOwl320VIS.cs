@@ -546,7 +546,7 @@ namespace RaptorSerialCommunication
                 // 0.
                 if (realoffsetx+realheight > 128) realoffsetx = 128 - realheight;
                 //calc bit value
-                uint roivalue = 0b11000000_000_00000_0000000_0000000;
+                uint roivalue = 0b11_00000000_0000000_00000000_0000000;
                 // Example: full frame 320x256 at 0,0 gives 0xC000507F, sent as C0 00 50 7F.
                 roivalue += (uint)((((uint)(realheight-1)) & 0b01111111));
                 roivalue += (uint)((((uint)realwidth) & 0b11111111) << 7);
