@@ -750,7 +750,7 @@ namespace RaptorSerialCommunication
                 ulong ret = (ulong)(value / 0.025);
                 // Clamped to 20..536870911 counts, which is 0.5 to about 13421772.8 in the same
                 // units.
-                if (ret > 536870912) ret = 536870911;
+                if (ret > 536870911) ret = 536870911;
                 if (ret < 20) ret = 20;
 
                 byte b1 = (byte)(0xFF & (ret >> 24));

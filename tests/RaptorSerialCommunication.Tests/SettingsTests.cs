@@ -170,6 +170,8 @@ namespace RaptorSerialCommunication.Tests
             Assert.Equal(100.0, raptor.Exposure, 6);
             raptor.Exposure = 0.1;
             Assert.Equal(0.5, raptor.Exposure, 6);
+            raptor.Exposure = 13421772.8;
+            Assert.Equal(13421772.775, raptor.Exposure, 6);
             raptor.Fps = 10;
             Assert.Equal(10.0, raptor.Fps, 6);
             Exception e = Assert.Throws<Exception>(() => raptor.Fps = 0.009);
