@@ -121,6 +121,7 @@ namespace SerialCommunication
                 Euresys.clseremc.CL.GetNumSerialPorts(out np2);
 
                 cl = new Euresys.clseremc.CL();
+                found = true;
 
             }
             catch
