@@ -174,9 +174,8 @@ namespace RaptorSerialCommunication
             return t;
         }
         /// <summary>
-        /// Reading this property refreshes highgainmode, which the Exposure getter and setter rely
-        /// on. Setting it does not update the cached flag. Read it after any change, or Exposure
-        /// will scale values using the old gain mode.
+        /// Reading or setting this property refreshes highgainmode, which the Exposure getter and
+        /// setter rely on.
         /// </summary>
         public override bool TrigGainHigh
         {
@@ -189,6 +188,7 @@ namespace RaptorSerialCommunication
             set
             {
                 base.TrigGainHigh = value;
+                highgainmode = value;
             }
         }
 
@@ -297,9 +297,10 @@ namespace RaptorSerialCommunication
                     throw new Exception("Frame rate too small");
                 double frame_period = 1.0 / (value);
                 // The conversion to the register value truncates. For example, 50 fps gives 0.02 /
-                // 1.428e-08 = 1400560.2, which is stored as 1400560. Only the low 32 bits are
-                // written, as four bytes.
+                // 1.428e-08 = 1400560.2, which is stored as 1400560. It is written as four bytes,
+                // clamped to 0xFFFFFFFF.
                 UInt64 regdata = (UInt64)(frame_period / 1.428e-08);
+                regdata = (regdata > 0xFFFFFFFF) ? (UInt64)0xFFFFFFFF : regdata;
 
                 Byte b1 = (Byte)(0xff & (regdata >> 24));
                 Byte b2 = (Byte)(0xff & (regdata >> 16));

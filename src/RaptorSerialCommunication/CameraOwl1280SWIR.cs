@@ -200,12 +200,16 @@ namespace RaptorSerialCommunication
         public override bool TrigGainHigh 
         {
             get { 
-                // Reading the gain mode also refreshes the cached flag that Exposure depends on;
-                // the setter leaves the flag unchanged.
+                // Reading the gain mode also refreshes the cached flag that Exposure depends on,
+                // as the setter does.
                 highgainmode = base.TrigGainHigh;
                 return highgainmode;
             } 
-            set => base.TrigGainHigh = value; 
+            set
+            {
+                base.TrigGainHigh = value;
+                highgainmode = value;
+            }
         }
         public override double Exposure
         {
@@ -309,12 +313,13 @@ namespace RaptorSerialCommunication
             }
             set
             {
-                // Rates below 0.01 are refused, capping the period at 100 s, about 7.0e9 counts,
-                // which still fits in four bytes.
+                // Rates below 0.01 are refused, capping the period at 100 s, about 7.0e9 counts;
+                // counts past four bytes are clamped to 0xFFFFFFFF, about 61 s.
                 if (value < 0.01) throw new Exception("Frame rate too small");                
                 double fpstime = 1 / value; //time in seconds per frame
                 // For 30 frames per second the period of 0.0333 s gives about 2334267 counts.
                 ulong bits = (ulong)(fpstime / 1.428e-8);
+                if (bits > 0xFFFFFFFF) bits = 0xFFFFFFFF;
                 byte Exp1 = (byte)((0xff) & (bits >> 24));
                 byte Exp2 = (byte)((0xff) & (bits >> 16));
                 byte Exp3 = (byte)((0xff) & (bits >> 8));

@@ -80,9 +80,7 @@ namespace RaptorSerialCommunication
             cmdList.Add(camreg.SET_CAM_REG0, new List<byte> { (byte)'S',(byte)0b11100010, 0b10,0b00000000 });//bit0: 1:tec on,0: tec off
             cmdList.Add(camreg.GET_CAM_REG0, new List<byte> { (byte)'S',(byte)0b11100010, 0b01,0b00000000 });
             cmdList.Add(camreg.SET_TRIG, new List<byte> { (byte)'S', (byte)0b11100010, 0b10, 0b11110010 });//bit6: 1:trigger on,0: trigger off
-            // The read address differs from SET_TRIG in the second byte, so the two entries are
-            // not symmetric.
-            cmdList.Add(camreg.GET_TRIG, new List<byte> { (byte)'S', (byte)0b11100000, 0b01, 0b11110010 });//read trigger register
+            cmdList.Add(camreg.GET_TRIG, new List<byte> { (byte)'S', (byte)0b11100010, 0b01, 0b11110010 });//read trigger register
             cmdList.Add(camreg.SET_NUC_REG, new List<byte> { (byte)'S', (byte)0b11100010, 0b10, 0b11111001 });//set nuc register
             cmdList.Add(camreg.GET_NUC_REG, new List<byte> { (byte)'S', (byte)0b11100010, 0b01, 0b11111001 });//read nuc register
             cmdList.Add(camreg.GET_ROI1, new List<byte> { (byte)'S', (byte)0b11100010,0b01, 0b11100100 });// get roi register ROI1

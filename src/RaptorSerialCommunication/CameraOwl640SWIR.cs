@@ -282,12 +282,13 @@ namespace RaptorSerialCommunication
             }
             set
             {
-                // Rates below 0.01 are refused, which keeps the period at no more than 100 s and
-                // within the four byte register.
+                // Rates below 0.01 are refused, which keeps the period at no more than 100 s;
+                // counts past the four byte register are clamped to 0xFFFFFFFF, about 60 s.
                 if (value < 0.01) throw new Exception("Frame rate too small");
                 double fpstime = 1 / value; //time in seconds per frame
                 // For 30 frames per second the period is 0.0333 s, giving about 2399808 counts.
                 ulong bits = (ulong)(fpstime / 1.389e-8);
+                if (bits > 0xFFFFFFFF) bits = 0xFFFFFFFF;
                 byte Exp1 = (byte)((0xff) & (int)(bits >> 24));
                 byte Exp2 = (byte)((0xff) & (int)(bits >> 16));
                 byte Exp3 = (byte)((0xff) & (int)(bits >> 8));

@@ -421,7 +421,7 @@ namespace RaptorSerialCommunication
 
                 } while (Math.Abs(t_new - t1) > 128 && Math.Abs(t_new - t_old) > 128 && retry > 0);
 
-                if (retry <= 0)
+                if (Math.Abs(t_new - t1) > 128 && Math.Abs(t_new - t_old) > 128)
                 {
                     return Single.NaN;
                 }

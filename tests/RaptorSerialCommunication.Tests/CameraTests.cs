@@ -62,6 +62,7 @@ namespace RaptorSerialCommunication.Tests
             Owl320Frames owl320 = new Owl320Frames();
             Assert.Equal(new byte[] { 0x49, 0x50 }, owl320.Get(camreg.GET_STATE));
             Assert.Equal(new byte[] { 0x4F, 0x03, 0x50 }, owl320.Set(camreg.SET_STATE, 0x03));
+            Assert.Equal(new byte[] { 0x53, 0xE2, 0x01, 0xF2, 0x50 }, owl320.Get(camreg.GET_TRIG));
             Assert.Empty(owl320.Set(camreg.SET_CAM_REG1, 0x01));
         }
 

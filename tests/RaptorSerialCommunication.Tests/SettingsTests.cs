@@ -143,7 +143,7 @@ namespace RaptorSerialCommunication.Tests
         [Theory]
         [InlineData(typeof(CameraOwl1280SWIR))]
         [InlineData(typeof(CameraOwl640T))]
-        public void ReadingHighGainScalesExposureByTen(Type model)
+        public void HighGainScalesExposureByTen(Type model)
         {
             Camera camera;
             Raptor raptor = Stand.Connect(model, out camera);
@@ -156,6 +156,9 @@ namespace RaptorSerialCommunication.Tests
             Assert.Equal(1000.0, raptor.Exposure);
             raptor.Exposure = 100000;
             Assert.Equal(81910.0, raptor.Exposure);
+            raptor.TrigGainHigh = false;
+            raptor.Exposure = 100000;
+            Assert.Equal(100000.0, raptor.Exposure);
         }
 
         [Fact]
